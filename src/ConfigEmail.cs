@@ -1,0 +1,16 @@
+namespace EVMENO
+{
+    /// <summary>
+    /// SMTP settings from Config.xml, kept as text. The port and flags are not parsed here.
+    /// </summary>
+    public class ConfigEmail
+    {
+        public string EMPRESA;
+        public string EMAIL;
+        public string SENHA;
+        public string SMTP;
+        public string PORTA;
+        public string SSl;
+        public string AUTENTICACAO;
+    }
+}
