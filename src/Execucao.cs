@@ -10,7 +10,7 @@ namespace EVMENO
     /// </summary>
     internal class Execucao
     {
-        public static Email SendEmail;
+        public static Email SendEmail = new Email();
         /// <summary>
         /// Fixed at 200 slots. LerTarefas throws if Tarefas.xml holds more.
         /// </summary>
@@ -211,8 +211,6 @@ namespace EVMENO
                             {
                                 var msg = "Erro ao executar o Backup! Erro :" + ex.Message;
 
-                                // SendEmail is never assigned in this class. If it is still null,
-                                // the inner catch logs the failed send.
                                 SendEmail.EnviaEmail(msg, "TQSGBAR - Manager", null, "B");
                             }
                             catch

@@ -183,9 +183,7 @@ namespace EVMENO.Functions
                             {
                                 escreveArq.Escreve("Backup Efetuado com Sucesso!", false);
 
-                                // RestoreTest is passed y, an index into BackupsDisp, but it uses
-                                // that index to read DataBasesDisp.
-                                if (RestoreTest(y, idTarefa, directoryBackup, fdb, fbackup))
+                                if (RestoreTest(x, idTarefa, directoryBackup, fdb, fbackup))
                                 {
                                     //deletando arquivos de backup e restauração de teste
                                     var deletarFbk = nameDir + "\\" + nameBFKFILE + ".fdb";

@@ -22,7 +22,7 @@ namespace EVMENO.Functions
             var cont1 = 0;
             // Path is built by string concatenation, so CommonDocuments must not end in a
             // backslash. Every reader in this class uses the same folder.
-            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\TQSPlanear\Tarefas.xml";
+            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\VALDEVIKPlanear\Tarefas.xml";
 
             // The full path goes to the daily log before the existence check, so a missing file
             // still leaves a trace of where it was looked for.
@@ -115,7 +115,7 @@ namespace EVMENO.Functions
             int cont1 = 0;
             var XML = new XmlDocument();
             var Arquivo = new EscreveArquivo();
-            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\TQSPlanear\Backups_" + nome + ".xml";
+            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\VALDEVIKPlanear\Backups_" + nome + ".xml";
 
             // A missing file returns 0 without logging, unlike LerTarefas and LerDataBase.
             if (File.Exists(Local) == false) return 0;
@@ -183,7 +183,7 @@ namespace EVMENO.Functions
             // The local buffer caps recipients at 200. More entries throw.
             var Emails = new DestEmail[200];
             var cont1 = 0;
-            var local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\TQSPlanear\Email_Dest.xml";
+            var local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\VALDEVIKPlanear\Email_Dest.xml";
 
             if (File.Exists(local) == false) return string.Empty;
 
@@ -220,7 +220,7 @@ namespace EVMENO.Functions
         public void LerConfig(ConfigEmail configEmail)
         {
             var XML = new XmlDocument();
-            var local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\TQSPlanear\Config.xml";
+            var local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\VALDEVIKPlanear\Config.xml";
 
             // A missing file leaves every field as it was, null on a fresh object.
             if (File.Exists(local) == false) return;
@@ -255,7 +255,7 @@ namespace EVMENO.Functions
             var XML = new XmlDocument();
             var cont1 = 0;
             var Arquivo = new EscreveArquivo();
-            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\TQSPlanear\DataBases.xml";
+            var Local = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\VALDEVIKPlanear\DataBases.xml";
 
             // Logs the path before the existence check, the same as LerTarefas.
             Arquivo.Escreve(Local, false);
