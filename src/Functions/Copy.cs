@@ -16,10 +16,10 @@ namespace EVMENO.Functions
 
             files = Directory.GetFiles(caminhoOrigem, "*.7z");
 
-            // Copies only the file whose full path equals arquivo, so the other archives in the
-            // folder are never copied. If the names differ only in case or form, nothing is
-            // copied.
-            foreach (var file in files.Select(dir => new FileInfo(dir)).Where(f => f.FullName == arquivo))
+            // Copies only the file whose full path equals the full path of arquivo, so the other
+            // archives in the folder are never copied. If the names differ only in case, nothing
+            // is copied.
+            foreach (var file in files.Select(dir => new FileInfo(dir)).Where(f => f.FullName == Path.GetFullPath(arquivo)))
             {
                 try
                 {

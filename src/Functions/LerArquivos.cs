@@ -174,7 +174,7 @@ namespace EVMENO.Functions
             return cont1;
         }
         /// <summary>
-        /// Returns the EMAIL values joined as ",a,b". It returns an empty string when the file is
+        /// Returns the EMAIL values joined as "a,b". It returns an empty string when the file is
         /// missing or has no entries.
         /// </summary>
         public string LerEmails()
@@ -201,14 +201,13 @@ namespace EVMENO.Functions
                 }
                 cont1 += 1;
             }
-            // The leading comma is always present when there is at least one recipient. For two
-            // recipients x and y the result is ",x,y". TIPO is read but does not affect the
-            // result.
+            // For two recipients x and y the result is "x,y". TIPO is read but does not affect
+            // the result.
             var email = string.Empty;
             for (var i = 0; i < cont1; i++)
             {
-                // An entry without EMAIL adds an empty item, as in ",x,".
-                email = email + "," + Emails[i]._email;
+                // An entry without EMAIL adds an empty item, as in "x,".
+                email = email + (i > 0 ? "," : "") + Emails[i]._email;
             }
 
             return email;
