@@ -73,15 +73,20 @@ namespace EVMENO.Tests
             "DATABASE_PATH_LIBRARY=" + Path.Combine(Raiz, "stubs")
         };
 
-        /// <summary>The fields of a task due now: every day, once a day from midnight, never run.</summary>
-        public static string[] Tarefa(string id, string banco, params string[] outros) => new[]
-        {
-            "TAREFA_ID=" + id, "TAREFA_DATABASE_NAME=" + banco, "TAREFA_DT_HR_ULT_TAREFA=0"
-        }.Concat(outros).ToArray();
+        /// <summary>
+        /// The fields of a backup task (TAREFA_ID 1) due now: every day, once a day from midnight,
+        /// never run.
+        /// </summary>
+        public static string[] Tarefa(string banco, params string[] outros) =>
+            new[] { "TAREFA_DATABASE_NAME=" + banco, "TAREFA_DT_HR_ULT_TAREFA=0" }.Concat(outros).ToArray();
 
-        public static string Campo(string nome, string id, string campo) =>
-            new XmlDocument { InnerXml = File.ReadAllText(Pasta + nome) }
-                .SelectSingleNode("//*[TAREFA_ID='" + id + "']/" + campo).InnerText;
+        /// <summary>A field of the first task in Tarefas.xml.</summary>
+        public static string Campo(string campo)
+        {
+            var xml = new XmlDocument();
+            xml.Load(Pasta + "Tarefas.xml");
+            return xml.SelectSingleNode("//" + campo).InnerText;
+        }
 
         /// <summary>Makes a Firebird database with one table and one row, with isql-fb.</summary>
         public static void CriaBanco(string caminho)

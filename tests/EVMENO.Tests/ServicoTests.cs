@@ -11,7 +11,7 @@ namespace EVMENO.Tests
         [Fact]
         public void ServicoIniciaVerificaAsTarefasEEncerra()
         {
-            Ambiente.Grava("Tarefas.xml", Ambiente.Tarefa("1", "EVMENO", "TAREFA_STATUS=0"));
+            Ambiente.Grava("Tarefas.xml", Ambiente.Tarefa("EVMENO", "TAREFA_STATUS=0"));
             var trava = Path.Combine(Path.GetTempPath(), "evmeno-" + Guid.NewGuid().ToString("N") + ".lock");
             var antes = Ambiente.LeLog(Saida).Length;
 
