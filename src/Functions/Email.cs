@@ -76,7 +76,7 @@ namespace EVMENO.Functions
                         {
                             var smtp = new SmtpClient(ConfigEmail.SMTP)
                             {
-                                UseDefaultCredentials = true
+                                UseDefaultCredentials = false
                             };
 
                             smtp.Send(message);
