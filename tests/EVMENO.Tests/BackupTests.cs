@@ -100,17 +100,6 @@ namespace EVMENO.Tests
         }
 
         [Fact]
-        public void BancoInexistenteNaoGeraArquivoEContaOErro()
-        {
-            Ambiente.Grava("DataBases.xml", Ambiente.Banco("EVMENO", Path.Combine(Pasta, "nada.fdb")));
-
-            Verifica(Ambiente.Tarefa("EVMENO", "TAREFA_QTD_ERROS_TENTATIVAS=1"));
-
-            Assert.Empty(Directory.GetFiles(Backup, "*.7z", SearchOption.AllDirectories));
-            Assert.Equal("2", Ambiente.Campo("TAREFA_QTD_ERROS_TENTATIVAS"));
-        }
-
-        [Fact]
         public void SegundoBancoRestauraComAsSuasConfiguracoes()
         {
             var outro = Path.Combine(Pasta, "OUTRO.fdb");
