@@ -16,13 +16,10 @@ namespace SevenZip
     public abstract class SevenZipBase
     {
         /// <summary>
-        /// Path of the 7z library; the 7z program finds its own codecs, so it is only kept.
+        /// The 7z program finds its own codecs, so the library path is not needed.
         /// </summary>
-        public static string LibraryPath { get; private set; }
-
         public static void SetLibraryPath(string libraryPath)
         {
-            LibraryPath = libraryPath;
         }
     }
 
