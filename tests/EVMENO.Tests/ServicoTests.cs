@@ -16,8 +16,14 @@ namespace EVMENO.Tests
             var antes = Ambiente.LeLog(Saida).Length;
 
             Assert.Equal(0, Ambiente.Executa("mono-service", "-l:" + trava + " EVMENO.exe", Saida).Item1);
-            Assert.True(Ambiente.Espera(() => Ambiente.LeLog(Saida).Substring(antes).Contains("Fim leitura arquivo de Tarefas")));
-            Ambiente.Executa("kill", File.ReadAllText(trava).Trim());
+            try
+            {
+                Assert.True(Ambiente.Espera(() => Ambiente.LeLog(Saida).Substring(antes).Contains("Fim leitura arquivo de Tarefas")));
+            }
+            finally
+            {
+                Ambiente.Executa("kill", File.ReadAllText(trava).Trim());
+            }
             Assert.True(Ambiente.Espera(() => Ambiente.LeLog(Saida).Substring(antes).Contains("Serviço encerrado")));
 
             var log = Ambiente.LeLog(Saida).Substring(antes);
