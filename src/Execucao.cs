@@ -127,7 +127,7 @@ namespace EVMENO
                                     // passed. On the same day, it retries only while the error
                                     // count is below the attempt limit. Nothing here updates the
                                     // last-run value or counts.
-                                    if ((data_hora_ultima_execucao < minutos) && (hora_ultima_execucao <= horario) && (horario <= segundos))
+                                    if ((data_hora_ultima_execucao < minutos) && (horario <= segundos))
                                         executa = true;
                                     else
                                         executa = ((data_hora_ultima_execucao == minutos) &&
@@ -175,7 +175,7 @@ namespace EVMENO
                                 {
                                     case 0:
                                         //apenas uma vez
-                                        executa = ((data_hora_ultima_execucao <= minutos)
+                                        executa = ((data_hora_ultima_execucao < minutos)
                                                    && (TarefasExecutar[cont1].TAREFA_HORARIO <= segundos));
                                         break;
                                 }

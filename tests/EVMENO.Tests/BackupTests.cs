@@ -63,12 +63,14 @@ namespace EVMENO.Tests
                 Ambiente.Tarefa("devida"),
                 Ambiente.Tarefa("foraDoDia", Dias[(int)DateTime.Now.DayOfWeek] + "=False"),
                 Ambiente.Tarefa("jaExecutada", "TAREFA_DT_HR_ULT_TAREFA=" + agora),
+                Ambiente.Tarefa("ontemDepoisDoHorario", "TAREFA_DT_HR_ULT_TAREFA=" + ((int)agora - 0.5)),
                 Ambiente.Tarefa("antesDoHorario", "TAREFA_HORARIO=" + (agora - (int)agora + 0.01)),
                 Ambiente.Tarefa("intervalo", "TAREFA_DT_HR_ULT_TAREFA=" + agora, "TAREFA_FREQUENCIA_DIA=1"));
 
             Assert.Contains("Executando Backup: devida", log);
             Assert.DoesNotContain("Executando Backup: foraDoDia", log);
             Assert.DoesNotContain("Executando Backup: jaExecutada", log);
+            Assert.Contains("Executando Backup: ontemDepoisDoHorario", log);
             Assert.DoesNotContain("Executando Backup: antesDoHorario", log);
             Assert.Contains("Executando Backup: intervalo", log);
         }
@@ -91,10 +93,13 @@ namespace EVMENO.Tests
             var semana = Execucao.GetWeekOfMonth(DateTime.Now);
             var log = Verifica(
                 Ambiente.Tarefa("mensal", "TAREFA_PERIODICIDADE=1", "TAREFA_SEMANA_MES=" + semana),
+                Ambiente.Tarefa("mensalJaExecutada", "TAREFA_PERIODICIDADE=1", "TAREFA_SEMANA_MES=" + semana,
+                    "TAREFA_DT_HR_ULT_TAREFA=" + DateTime.Now.ToOADate()),
                 Ambiente.Tarefa("outraSemana", "TAREFA_PERIODICIDADE=1", "TAREFA_SEMANA_MES=" + (semana + 1)),
                 Ambiente.Tarefa("inativa", "TAREFA_STATUS=0"));
 
             Assert.Contains("Executando Backup: mensal", log);
+            Assert.DoesNotContain("Executando Backup: mensalJaExecutada", log);
             Assert.DoesNotContain("Executando Backup: outraSemana", log);
             Assert.DoesNotContain("Executando Backup: inativa", log);
         }
