@@ -163,6 +163,8 @@ namespace EVMENO.Functions
                             // method.
                             if (CheckBackup(NameFileVerbose) == false)
                             {
+                                AlteraTarefas.AlteraQtd_Erros(idTarefa);
+
                                 try
                                 {
                                     SendEmail.EnviaEmail(
@@ -170,9 +172,6 @@ namespace EVMENO.Functions
                                         "TQSGBAR - Manager",
                                         NameFileVerbose,
                                         "B");
-                                    // Because this is in the same try as the email, a failed send
-                                    // throws past this line and the error count is not raised.
-                                    AlteraTarefas.AlteraQtd_Erros(idTarefa);
                                 }
                                 catch
                                 {
