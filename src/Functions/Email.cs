@@ -48,20 +48,30 @@ namespace EVMENO.Functions
                     {
                         // listaEmails is passed as a single recipient string, so several addresses
                         // must be comma-separated.
-                        var message = new MailMessage(ConfigEmail.EMAIL, listaEmails, assunto, messagem);
-                        message.BodyEncoding = Encoding.UTF8;
-                        message.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
-                        // The attachment opens the log file. A missing path throws and is caught
-                        // below, so no email is sent.
-                        message.Attachments.Add(new Attachment(caminhoArquivo));
+                        // Mono's MailMessage.Dispose leaves the attachments open, so they are
+                        // disposed too.
+                        using (var message = new MailMessage(ConfigEmail.EMAIL, listaEmails, assunto, messagem))
+                        using (message.Attachments)
+                        {
+                            message.BodyEncoding = Encoding.UTF8;
+                            message.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
+                            // The attachment holds the log file open until it is disposed. With no
+                            // path the email goes without one; a path to a missing file throws and
+                            // is caught below, so no email is sent.
+                            if (caminhoArquivo != null) message.Attachments.Add(new Attachment(caminhoArquivo));
 
-                        smtp.Send(message);
+                            smtp.Send(message);
+                        }
 
                         escrevearquivo.Escreve("Enviado com sucesso", false);
                     }
                     catch (Exception erro)
                     {
                         escrevearquivo.Escreve("Email não enviado: " + erro.Message, false);
+                    }
+                    finally
+                    {
+                        smtp.Dispose();
                     }
                 }
                 else
