@@ -29,10 +29,14 @@ namespace EVMENO
                 _arquivo_erro = Path.GetDirectoryName(assembly.Location) + @"\TQSBACKUP_ERROS"
                                 + DateTime.Now.ToString("ddMMyyyy") + ".txt";
                 // The file is opened in append mode before the Fecha check. With Fecha true it
-                // returns without writing or closing, leaving the handle open until finalization.
+                // closes the file and returns without writing.
                 var batch = new StreamWriter(_arquivo_log, true);
 
-                if (Fecha) return;
+                if (Fecha)
+                {
+                    batch.Close();
+                    return;
+                }
                 batch.WriteLine(DateTime.Now + " " + Texto);
                 batch.Close();
             }
