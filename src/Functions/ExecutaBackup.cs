@@ -55,10 +55,10 @@ namespace EVMENO.Functions
                             escreveArq.Escreve("Inicia a tarefa Backup nome " + BackupsDisp[y].BACKUP_NAME.ToString(), false);
 
                             var bancodados = DataBasesDisp[x].DATABASE_PATH_DATABASE;
-                            // Armazena o nome do BFK
-                            var nameBFKFILE = nome + DateTime.Now.ToString("ddMMyyyyHHmmss");
-                            var nameDir = BackupsDisp[y].BACKUP_PATH_BACKUP + "\\" + nameBFKFILE;
-                            var nameFile7z = BackupsDisp[y].BACKUP_PATH_BACKUP + "\\" + nameBFKFILE + ".7z";
+                            // Armazena o nome do FBK
+                            var nameFbkFile = nome + DateTime.Now.ToString("ddMMyyyyHHmmss");
+                            var nameDir = BackupsDisp[y].BACKUP_PATH_BACKUP + "\\" + nameFbkFile;
+                            var nameFile7z = BackupsDisp[y].BACKUP_PATH_BACKUP + "\\" + nameFbkFile + ".7z";
                             var backupcopia = BackupsDisp[y].BACKUP_PATH_BACKUP_COPIA;
 
                             //diretorio
@@ -131,14 +131,14 @@ namespace EVMENO.Functions
                                 ParamBck += " -nt";
                             }
 
-                            var directoryBackup = nameDir + "\\" + nameBFKFILE + ".fbk";
-                            var fdb = nameDir + "\\" + nameBFKFILE + ".fdb";
-                            NameFileVerbose = nameDir + "\\" + nameBFKFILE + ".log";
-                            var fbackup = (nameDir + "\\" + nameBFKFILE + ".rst");
+                            var fbk = nameDir + "\\" + nameFbkFile + ".fbk";
+                            var fdb = nameDir + "\\" + nameFbkFile + ".fdb";
+                            NameFileVerbose = nameDir + "\\" + nameFbkFile + ".log";
+                            var nameFileRst = nameDir + "\\" + nameFbkFile + ".rst";
                             var executavel = DataBasesDisp[x].DATABASE_PATH_LIBRARY.ToString() + "\\Gbak.exe";
                             var argumentosInicio = "-B" + ParamBck + " -v -user " + DataBasesDisp[x].DATABASE_USER_NAME.ToString()
                                         + " -pass ";
-                            var argumentosFim = " -y \"" + NameFileVerbose + "\" \"" + bancodados + "\" \"" + directoryBackup + "\"";
+                            var argumentosFim = " -y \"" + NameFileVerbose + "\" \"" + bancodados + "\" \"" + fbk + "\"";
                             // The password is masked in the log; only the real argument string
                             // holds it.
                             escreveArq.Escreve("Comando: \"" + executavel + "\" " + argumentosInicio + "*****" + argumentosFim, false);
@@ -182,18 +182,15 @@ namespace EVMENO.Functions
                             {
                                 escreveArq.Escreve("Backup Efetuado com Sucesso!", false);
 
-                                if (RestoreTest(x, idTarefa, directoryBackup, fdb, fbackup))
+                                if (RestoreTest(x, idTarefa, fbk, fdb, nameFileRst))
                                 {
                                     //deletando arquivos de backup e restauração de teste
-                                    var deletarFbk = nameDir + "\\" + nameBFKFILE + ".fdb";
-                                    var deletarRst = nameDir + "\\" + nameBFKFILE + ".rst";
-
                                     try
                                     {
                                         if (Directory.Exists(nameDir))
                                         {
-                                            System.IO.File.Delete(deletarRst);
-                                            System.IO.File.Delete(deletarFbk);
+                                            File.Delete(nameFileRst);
+                                            File.Delete(fdb);
                                         }
                                     }
                                     catch (Exception erro)
@@ -205,8 +202,8 @@ namespace EVMENO.Functions
                                     try
                                     {
                                         escreveArq.Escreve("Começa 7Zip", false);
-                                        var assemblyLocation = Assembly.GetEntryAssembly();
-                                        var pathDll = Path.GetDirectoryName(assemblyLocation.Location) + "/7z.dll";
+                                        var assembly = Assembly.GetEntryAssembly();
+                                        var pathDll = Path.GetDirectoryName(assembly.Location) + "/7z.dll";
                                         escreveArq.Escreve(pathDll, false);
 
                                         var compressZip = new SevenZipCompressor();
@@ -301,21 +298,18 @@ namespace EVMENO.Functions
             return true;
         }
 
-        public static bool RestoreTest(int idxBackup, string idtarefa, string fbk, string fdb, string nameFileRst)
+        public static bool RestoreTest(int idxDataBase, string idtarefa, string fbk, string fdb, string nameFileRst)
         {
             var escreveArq = new EscreveArquivo();
             bool executadoVerificado = false;
 
-            // Arquivo restore
-            var verifRest = nameFileRst;
-
             // Comando de restauração
-            var executavel = DataBasesDisp[idxBackup].DATABASE_PATH_LIBRARY.ToString() + "\\Gbak.exe";
+            var executavel = DataBasesDisp[idxDataBase].DATABASE_PATH_LIBRARY.ToString() + "\\Gbak.exe";
             // Restores into a new database with -rep (replace) and the configured page size. The
             // plain-text password is part of the arguments and is not logged.
-            var restoreTeste = " -v -user " + DataBasesDisp[idxBackup].DATABASE_USER_NAME.ToString()
-                        + " -pass " + DataBasesDisp[idxBackup].DATABASE_PASS_WORD.ToString()
-                        + " -rep -p " + DataBasesDisp[idxBackup].DATABASE_PAGE_SIZE.ToString() +
+            var restoreTeste = " -v -user " + DataBasesDisp[idxDataBase].DATABASE_USER_NAME.ToString()
+                        + " -pass " + DataBasesDisp[idxDataBase].DATABASE_PASS_WORD.ToString()
+                        + " -rep -p " + DataBasesDisp[idxDataBase].DATABASE_PAGE_SIZE.ToString() +
                         " -y  \"" + nameFileRst + "\" \"" + fbk
                         + "\" \"" + fdb + "\"";
 
@@ -336,14 +330,14 @@ namespace EVMENO.Functions
             escreveArq.Escreve("Final Restauração Teste", false);
 
             // The restore is accepted only when its verbose log contains Gbak's final message.
-            if (CheckRestore(verifRest) == false)
+            if (CheckRestore(nameFileRst) == false)
             {
                 escreveArq.Escreve("Erro ao executar o Restore!", false);
                 AlteraTarefas.AlteraQtd_Erros(idtarefa);
 
                 try
                 {
-                    SendEmail.EnviaEmail("Erro ao executar o Restore!", "TQSGBAR - Manager", verifRest, "R");
+                    SendEmail.EnviaEmail("Erro ao executar o Restore!", "TQSGBAR - Manager", nameFileRst, "R");
                 }
                 catch
                 {
@@ -364,16 +358,12 @@ namespace EVMENO.Functions
         /// </summary>
         public static bool CheckBackup(string nome)
         {
-            string txt = File.ReadAllText(nome);
-            int num = txt.Contains("gbak:closing file, committing, and finishing.") ? 1 : 0;
-            return num == 1;
+            return File.ReadAllText(nome).Contains("gbak:closing file, committing, and finishing.");
         }
 
         public static bool CheckRestore(string nome)
         {
-            string txt = File.ReadAllText(nome);
-            int num = txt.Contains("gbak:finishing, closing, and going home") ? 1 : 0;
-            return num == 1;
+            return File.ReadAllText(nome).Contains("gbak:finishing, closing, and going home");
         }
     }
 }
