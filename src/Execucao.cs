@@ -32,7 +32,7 @@ namespace EVMENO
             while (date.Date.AddDays(1).DayOfWeek != CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek)
                 date = date.AddDays(1);
 
-            return (int)Math.Truncate((double)date.Subtract(beginningOfMonth).TotalDays / 7d) + 1;
+            return (int)Math.Truncate(date.Subtract(beginningOfMonth).TotalDays / 7d) + 1;
         }
         public static bool StartingTime()
         {
@@ -42,12 +42,12 @@ namespace EVMENO
 
             Arquivo.Escreve("Inicia Variaveis", false);
 
-            // Despite the names, minutos is today's OADate day number and segundos is the fraction
-            // of the day elapsed. Both are compared with the same parts of the stored task values.
-            var minutos = (int)DateTime.Now.ToOADate();
+            // diaHoje is today's OADate day number and horaHoje is the fraction of the day elapsed.
+            // Both are compared with the same parts of the stored task values.
+            var diaHoje = (int)DateTime.Now.ToOADate();
             // DateTime.Now is read several times. Around midnight the day and fraction can come
             // from different days.
-            var segundos = DateTime.Now.ToOADate() - (int)DateTime.Now.ToOADate();
+            var horaHoje = DateTime.Now.ToOADate() - (int)DateTime.Now.ToOADate();
             var hoje = DateTime.Now;
             var executa = false;
             // DayOfWeek numbering: 0 is Sunday and 6 is Saturday, which the switches below depend
@@ -60,9 +60,9 @@ namespace EVMENO
 
             var ler = new LerArquivos();
 
-            var maxEquip = ler.LerTarefas(TarefasExecutar);
+            var qtdTarefas = ler.LerTarefas(TarefasExecutar);
 
-            for (var cont1 = 0; cont1 < maxEquip; cont1++)
+            for (var cont1 = 0; cont1 < qtdTarefas; cont1++)
             {
                 // Only tasks whose STATUS text is exactly "1" are considered.
                 if (TarefasExecutar[cont1].TAREFA_STATUS != "1") continue;
@@ -70,7 +70,7 @@ namespace EVMENO
                 executa = false;
 
                 // Splits the last-run OADate into its day number and its fraction of the day.
-                var data_hora_ultima_execucao = (int)TarefasExecutar[cont1].TAREFA_DT_HR_ULT_TAREFA;
+                var dia_ultima_execucao = (int)TarefasExecutar[cont1].TAREFA_DT_HR_ULT_TAREFA;
                 var hora_ultima_execucao = (TarefasExecutar[cont1].TAREFA_DT_HR_ULT_TAREFA -
                                             (int)TarefasExecutar[cont1].TAREFA_DT_HR_ULT_TAREFA);
 
@@ -127,13 +127,13 @@ namespace EVMENO
                                     // passed. On the same day, it retries only while the error
                                     // count is below the attempt limit. Nothing here updates the
                                     // last-run value or counts.
-                                    if ((data_hora_ultima_execucao < minutos) && (horario <= segundos))
+                                    if ((dia_ultima_execucao < diaHoje) && (horario <= horaHoje))
                                         executa = true;
                                     else
-                                        executa = ((data_hora_ultima_execucao == minutos) &&
+                                        executa = ((dia_ultima_execucao == diaHoje) &&
                                                    (Convert.ToInt32(TarefasExecutar[cont1].TAREFA_QTD_ERROS_TENTATIVAS) <
                                                     Convert.ToInt32(TarefasExecutar[cont1].TAREFA_QTD_TENTATIVAS)) &&
-                                                   (horario <= segundos) && (hora_ultima_execucao <= horario));
+                                                   (horario <= horaHoje) && (hora_ultima_execucao <= horario));
                                     break;
                             }
                         }
@@ -175,8 +175,8 @@ namespace EVMENO
                                 {
                                     case 0:
                                         //apenas uma vez
-                                        executa = ((data_hora_ultima_execucao < minutos)
-                                                   && (TarefasExecutar[cont1].TAREFA_HORARIO <= segundos));
+                                        executa = ((dia_ultima_execucao < diaHoje)
+                                                   && (TarefasExecutar[cont1].TAREFA_HORARIO <= horaHoje));
                                         break;
                                 }
 
