@@ -48,8 +48,6 @@ namespace EVMENO
             // the check's duration.
             while (true)
             {
-                EscreveArquivo escreveArquivo = new EscreveArquivo();
-
                 Execucao.StartingTime();
                 Thread.Sleep(60000); // 1 minuto
             }            

@@ -12,9 +12,7 @@ namespace EVMENO.Functions
     {
         public void CopyArquivos(string caminhoOrigem, string caminhoDestino, string arquivo, string user, string password)
         {
-            string[] files = null;
-
-            files = Directory.GetFiles(caminhoOrigem, "*.7z");
+            var files = Directory.GetFiles(caminhoOrigem, "*.7z");
 
             // Copies only the file whose full path equals the full path of arquivo, so the other
             // archives in the folder are never copied. If the names differ only in case, nothing

@@ -226,7 +226,7 @@ namespace EVMENO.Functions
 
             XML.Load(local);
 
-            foreach (XmlNode no in XML.DocumentElement.ChildNodes.Cast<XmlNode>().SelectMany(no1 => no1.ChildNodes.Cast<XmlNode>(), (no1, no) => no))
+            foreach (XmlNode no in XML.DocumentElement.ChildNodes.Cast<XmlNode>().SelectMany(no1 => no1.ChildNodes.Cast<XmlNode>()))
             {
                 if (no.Name == "EMPRESA")
                     configEmail.EMPRESA = no.InnerText;

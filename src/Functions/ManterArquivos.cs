@@ -28,7 +28,7 @@ namespace EVMENO.Functions
                 var contador = 0;
                 // The enumeration is lazy, so a failed Delete stops the loop partway and jumps to
                 // the catch.
-                foreach (var arquivo in arquivos.Select(f1 => new FileInfo(f1)).Select(f => new { f, diaArquivo = (int)f.LastWriteTime.ToOADate() }).Where(f => f.diaArquivo <= diaMenosDias).Select(f => f.f))
+                foreach (var arquivo in arquivos.Select(f1 => new FileInfo(f1)).Where(f => (int)f.LastWriteTime.ToOADate() <= diaMenosDias))
                 {
                     arquivo.Delete();
                     contador++;
@@ -55,7 +55,7 @@ namespace EVMENO.Functions
                 var diaMenosDias = (int)DateTime.Now.AddDays(-dias).ToOADate();
                 var arquivos = Directory.GetFiles(caminho, extensao);
                 var contador = 0;
-                foreach (var arquivo in arquivos.Select(f1 => new FileInfo(f1)).Select(f => new { f, diaArquivo = (int)f.LastWriteTime.ToOADate() }).Where(f => f.diaArquivo <= diaMenosDias).Select(f => f.f))
+                foreach (var arquivo in arquivos.Select(f1 => new FileInfo(f1)).Where(f => (int)f.LastWriteTime.ToOADate() <= diaMenosDias))
                 {
                     arquivo.Delete();
                     contador++;
