@@ -10,7 +10,7 @@ namespace EVMENO
         public string SENHA;
         public string SMTP;
         public string PORTA;
-        public string SSl;
+        public string SSL;
         public string AUTENTICACAO;
     }
 }

@@ -240,7 +240,7 @@ namespace EVMENO.Functions
                 if (no.Name == "PORTA")
                     configEmail.PORTA = no.InnerText;
                 if (no.Name == "SSL")
-                    configEmail.SSl = no.InnerText;
+                    configEmail.SSL = no.InnerText;
                 if (no.Name == "AUTENTICACAO")
                     configEmail.AUTENTICACAO = no.InnerText;
             }
